@@ -1,5 +1,5 @@
-using WelmeTixData.Forms2026;
-using WelmeTixInterfaces.Forms2026;
+using FireFormData.Forms2026;
+using FireFormInterfaces.Forms2026;
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -8,39 +8,39 @@ using System.Reflection;
 
 namespace LanviLor.Forms2026
 {
-	[WelmeTixInterfaces.FormType("1099-C")]
-	[WelmeTixInterfaces.FormYear(2026)]
-	[WelmeTixInterfaces.Print("5137-1099C-2026-OUTPUT.pdf")]
+	[FireFormInterfaces.FormType("1099-C")]
+	[FireFormInterfaces.FormYear(2026)]
+	[FireFormInterfaces.Print("5137-1099C-2026-OUTPUT.pdf")]
 	public class Print_5137_1099C_2026_OUTPUT: IPrint, IPhysicalPrint
 	{
 		public const string RESOURCE_NAME = "71a3ce7e-0e67-4977-8f01-cee976d4dbf3";
 		public const int FORMS_PER_PAGE = 3;
 
-		public List<WelmeTixInterfaces.Forms2026.I_1099_C> ExtractOperableItems(List<object> objects)
+		public List<FireFormInterfaces.Forms2026.I_1099_C> ExtractOperableItems(List<object> objects)
 		{
-			Type typeToMatch = typeof(WelmeTixInterfaces.Forms2026.I_1099_C);
-			List<WelmeTixInterfaces.Forms2026.I_1099_C> operableItems = objects.Where(q => typeToMatch.IsAssignableFrom(q.GetType())).Select(q => (WelmeTixInterfaces.Forms2026.I_1099_C)q).ToList();
+			Type typeToMatch = typeof(FireFormInterfaces.Forms2026.I_1099_C);
+			List<FireFormInterfaces.Forms2026.I_1099_C> operableItems = objects.Where(q => typeToMatch.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1099_C)q).ToList();
 			return operableItems;
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
-			List<WelmeTixInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
+			List<FireFormInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
 			if (operableForms.Count == 0)
 			{
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> formsData = new List<List<FieldData>>();
-			foreach (WelmeTixInterfaces.Forms2026.I_1099_C form in operableForms)
+			foreach (FireFormInterfaces.Forms2026.I_1099_C form in operableForms)
 			{
-				WelmeTixData.Forms2026._1099_C individualForm = form as WelmeTixData.Forms2026._1099_C;
+				FireFormData.Forms2026._1099_C individualForm = form as FireFormData.Forms2026._1099_C;
 				List<FieldData> fields = individualForm.ToFieldData();
 				formsData.Add(fields);
 			}
-			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy, parameters.DefaultData);
+			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
 			var assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Forensic);
+			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.BROWSER);
 			foreach (var form in formsOuputData)
 			{
 				generator.ApplyDataToPage(form);
@@ -55,22 +55,22 @@ namespace LanviLor.Forms2026
 
 		public void Print(List<object> forms, PrintParameters parameters)
 		{
-			List<WelmeTixInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
+			List<FireFormInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
 			if (operableForms.Count == 0)
 			{
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> formsData = new List<List<FieldData>>();
-			foreach (WelmeTixInterfaces.Forms2026.I_1099_C form in operableForms)
+			foreach (FireFormInterfaces.Forms2026.I_1099_C form in operableForms)
 			{
-				WelmeTixData.Forms2026._1099_C individualForm = form as WelmeTixData.Forms2026._1099_C;
+				FireFormData.Forms2026._1099_C individualForm = form as FireFormData.Forms2026._1099_C;
 				List<FieldData> fields = individualForm.ToFieldData();
 				formsData.Add(fields);
 			}
-			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.Copy, parameters.DefaultData);
+			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
 			var assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
-			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.Forensic);
+			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.BROWSER);
 			foreach (var form in formsOuputData)
 			{
 				generator.ApplyDataToPage(form);
