@@ -19,13 +19,49 @@ namespace Forms1099C.Tests
             return Directory.GetFiles(folder, "*.png").OrderBy(q => q).ToArray();
         }
 
-        [Fact]
-        public void PrintSendsOneSheetAPage()
+        // The top-left corner of the dark content of the first sheet, in pixels.
+        private static SKPointI FirstDark(PrintParameters parameters)
         {
-            var forms = Enumerable.Range(1, 4).Select(i => (object)Forms.Valid(i)).ToList();
-            var sheets = PrintSheets(new Print_5137_1099C_2026_OUTPUT(), forms, new PrintParameters());
-            Assert.Equal(2, sheets.Length);
-            File.Copy(sheets[0], "/tmp/gen/sheet1.png", true);
+            string sheet = PrintSheets(new Print_5138_1099C_2026_FrVwng(), new List<object> { Forms.Valid() }, parameters).Single();
+            using var bitmap = SKBitmap.Decode(sheet);
+            int left = int.MaxValue, top = int.MaxValue;
+            for (int y = 0; y < bitmap.Height; y++)
+                for (int x = 0; x < bitmap.Width; x++)
+                    if (bitmap.GetPixel(x, y).Red < 128)
+                    {
+                        left = Math.Min(left, x);
+                        top = Math.Min(top, y);
+                    }
+            return new SKPointI(left, top);
+        }
+
+        [Fact]
+        public void PrintSendsOneSheetAPageAndRemovesThePageFiles()
+        {
+            int pageFiles = Directory.GetFiles(Path.GetTempPath(), "*.pdf").Length;
+            var sheets = PrintSheets(new Print_5137_1099C_2026_OUTPUT(), PrintTests.FourForms(), new PrintParameters());
+            Assert.Equal(new[] { "sheet-0001.png", "sheet-0002.png" }, sheets.Select(Path.GetFileName));
+            using var first = SKBitmap.Decode(sheets[0]);
+            Assert.Equal((612 * 2, 792 * 2), (first.Width, first.Height));
+            Assert.Equal(pageFiles, Directory.GetFiles(Path.GetTempPath(), "*.pdf").Length);
+        }
+
+        [Fact]
+        public void OffsetMovesThePrintedContent()
+        {
+            SKPointI plain = FirstDark(new PrintParameters());
+            SKPointI moved = FirstDark(new PrintParameters { PrePrintedOffset = new SKPoint(36, 18) });
+            Assert.InRange(moved.X - plain.X, 71, 73);
+            Assert.InRange(moved.Y - plain.Y, 35, 37);
+        }
+
+        [Fact]
+        public void SizeOffsetScalesThePrintedContent()
+        {
+            SKPointI plain = FirstDark(new PrintParameters());
+            SKPointI scaled = FirstDark(new PrintParameters { PrePrintedSizeOffset = new SKSize(612, 792) });
+            Assert.InRange(scaled.X, plain.X * 2 - 3, plain.X * 2 + 3);
+            Assert.InRange(scaled.Y, plain.Y * 2 - 3, plain.Y * 2 + 3);
         }
     }
 }
