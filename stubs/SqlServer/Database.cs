@@ -32,13 +32,6 @@ namespace SqlServerStandIn
         public byte Precision = 18;
         public byte Scale;
         public bool PrimaryKey;
-
-        public Column WithName(string name)
-        {
-            var copy = (Column)MemberwiseClone();
-            copy.Name = name;
-            return copy;
-        }
     }
 
     public class Table
