@@ -109,6 +109,15 @@ namespace Forms1099C.Tests
         }
 
         [Fact]
+        public void LettersTheFontLacksArePrintedWithoutAccents()
+        {
+            var form = Forms.Valid();
+            form.DEBTORS_Address1_ = "URB. LA MUÑECA";
+            string page = PageTexts(new Print_5138_1099C_2026_FrVwng(), new List<object> { form }, new PrintParameters()).Single();
+            Assert.Contains("URB. LA MUNECA", page);
+        }
+
+        [Fact]
         public void ListWithoutA1099CThrows()
         {
             var exception = Assert.Throws<Exception>(() => new Print_5137_1099C_2026_OUTPUT().PrintToPDF(new List<object> { "not a form" }, new PrintParameters()));

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text;
 using UglyToad.PdfPig;
 using UglyToad.PdfPig.AcroForms.Fields;
 using UglyToad.PdfPig.Core;
@@ -72,7 +74,18 @@ namespace LanviLor
                     string text = field.ToString();
                     if (text.Length == 0 || !_fieldBounds.TryGetValue(field.Name, out PdfRectangle bounds))
                         continue;
-                    double widthAtOne = page.MeasureText(text, 1, new PdfPoint(0, 0), font).Max(q => q.EndBaseLine.X);
+                    double widthAtOne;
+                    try
+                    {
+                        widthAtOne = page.MeasureText(text, 1, new PdfPoint(0, 0), font).Max(q => q.EndBaseLine.X);
+                    }
+                    catch (InvalidOperationException)
+                    {
+                        // The font has no glyph for some accented letters (such as Ñ, Ó, Ü): print the text without accents.
+                        text = new string(text.Normalize(NormalizationForm.FormD).Where(q => CharUnicodeInfo.GetUnicodeCategory(q) != UnicodeCategory.NonSpacingMark)
+                            .Select(q => q >= ' ' && q <= '~' ? q : '?').ToArray());
+                        widthAtOne = page.MeasureText(text, 1, new PdfPoint(0, 0), font).Max(q => q.EndBaseLine.X);
+                    }
                     double size = Math.Min(Math.Min(MaxFontSize, bounds.Height - 2), (bounds.Width - 4) / widthAtOne);
                     page.AddText(text, size, new PdfPoint(bounds.Left + 2, bounds.Bottom + (bounds.Height - size) / 2 + 1), font);
                 }
