@@ -24,11 +24,10 @@ namespace LanviLor.Forms2026
         public List<I_1099_C> ExtractOperableItems(List<object> objects)
         {
             var iType = typeof(I_1099_C);
-            List<I_1099_C> extracted = objects
+            return objects
                                     .Where(q => iType.IsAssignableFrom(q.GetType()))
                                     .Select(q => (I_1099_C)q)
                                     .ToList();
-            return extracted;
         }
 
         public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
@@ -59,7 +58,7 @@ namespace LanviLor.Forms2026
                 generate.ApplyDataToPage(fields);
             }
 			// Generate filled PDF into temporary file, then return as MemoryStream.
-			var tempFile = System.IO.Path.GetTempFileName();
+			var tempFile = Path.GetTempFileName();
 			generate.Save(tempFile);
 			var ms = new MemoryStream(File.ReadAllBytes(tempFile));
 			ms.Position = 0;
@@ -137,8 +136,8 @@ namespace LanviLor.Forms2026
                     }
                     if (defaultData.Count > 0)
                     {
-                        var data1 = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
-                        dataPerForm.AddRange(data1);
+                        var filteredData = defaultData.Where(q => q.Name.EndsWith(formNo.ToString())).ToList();
+                        dataPerForm.AddRange(filteredData);
                     }
 
                     if (formNo >= numberOfFormsPerPage)

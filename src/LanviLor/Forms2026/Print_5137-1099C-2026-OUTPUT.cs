@@ -16,32 +16,31 @@ namespace LanviLor.Forms2026
 		public const string RESOURCE_NAME = "71a3ce7e-0e67-4977-8f01-cee976d4dbf3";
 		public const int FORMS_PER_PAGE = 3;
 
-		public List<FireFormInterfaces.Forms2026.I_1099_C> ExtractOperableItems(List<object> objects)
+		public List<I_1099_C> ExtractOperableItems(List<object> objects)
 		{
-			Type typeToMatch = typeof(FireFormInterfaces.Forms2026.I_1099_C);
-			List<FireFormInterfaces.Forms2026.I_1099_C> operableItems = objects.Where(q => typeToMatch.IsAssignableFrom(q.GetType())).Select(q => (FireFormInterfaces.Forms2026.I_1099_C)q).ToList();
-			return operableItems;
+			Type typeToMatch = typeof(I_1099_C);
+			return objects.Where(q => typeToMatch.IsAssignableFrom(q.GetType())).Select(q => (I_1099_C)q).ToList();
 		}
 
 		public Stream PrintToPDF(List<object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
+			List<I_1099_C> operableForms = this.ExtractOperableItems(forms);
 			if (operableForms.Count == 0)
 			{
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> formsData = new List<List<FieldData>>();
-			foreach (FireFormInterfaces.Forms2026.I_1099_C form in operableForms)
+			foreach (I_1099_C form in operableForms)
 			{
-				FireFormData.Forms2026._1099_C individualForm = form as FireFormData.Forms2026._1099_C;
+				_1099_C individualForm = form as _1099_C;
 				List<FieldData> fields = individualForm.ToFieldData();
 				formsData.Add(fields);
 			}
-			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
+			var formsOutputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
 			var assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.BROWSER);
-			foreach (var form in formsOuputData)
+			foreach (var form in formsOutputData)
 			{
 				generator.ApplyDataToPage(form);
 			}
@@ -55,23 +54,23 @@ namespace LanviLor.Forms2026
 
 		public void Print(List<object> forms, PrintParameters parameters)
 		{
-			List<FireFormInterfaces.Forms2026.I_1099_C> operableForms = this.ExtractOperableItems(forms);
+			List<I_1099_C> operableForms = this.ExtractOperableItems(forms);
 			if (operableForms.Count == 0)
 			{
 				throw new Exception("No printable forms found");
 			}
 			List<List<FieldData>> formsData = new List<List<FieldData>>();
-			foreach (FireFormInterfaces.Forms2026.I_1099_C form in operableForms)
+			foreach (I_1099_C form in operableForms)
 			{
-				FireFormData.Forms2026._1099_C individualForm = form as FireFormData.Forms2026._1099_C;
+				_1099_C individualForm = form as _1099_C;
 				List<FieldData> fields = individualForm.ToFieldData();
 				formsData.Add(fields);
 			}
-			var formsOuputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
+			var formsOutputData = this.FillFormsData(formsData, FORMS_PER_PAGE, parameters.FormKind == PrintParameters.FormKindEnum.ONE_PER_PAGE, parameters.DefaultData);
 			var assembly = Assembly.GetExecutingAssembly();
 			var resourceStream = assembly.GetManifestResourceStream(RESOURCE_NAME);
 			Generate generator = new Generate(resourceStream, parameters.IsDraft, parameters.PrintType == PrintParameters.PrintTypeEnum.BROWSER);
-			foreach (var form in formsOuputData)
+			foreach (var form in formsOutputData)
 			{
 				generator.ApplyDataToPage(form);
 			}
