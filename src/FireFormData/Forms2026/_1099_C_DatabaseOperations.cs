@@ -87,15 +87,13 @@ namespace FireFormData.Forms2026
 		private List<I_1099_C> ChangeListType(List<object> objects)
 		{
 			Type t = typeof(I_1099_C);
-			List<I_1099_C> items = objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_1099_C)q).ToList();
-			return items;
+			return objects.Where(q => t.IsAssignableFrom(q.GetType())).Select(q => (I_1099_C)q).ToList();
 		}
 
 		public List<object> ExtractOperableItems(List<object> objects)
 		{
 			Type t = typeof(I_1099_C);
-			List<object> items = objects.Where(q => t.IsAssignableFrom(q.GetType())).ToList();
-			return items;
+			return objects.Where(q => t.IsAssignableFrom(q.GetType())).ToList();
 		}
 
 		private void CheckConnection()
@@ -114,7 +112,7 @@ namespace FireFormData.Forms2026
 		{
 			ClearDictionaries();
 
-			_IdDataObjectDict = dataItems.ToDictionary<I_1099_C, long, I_1099_C>(x => x.Id, x => x);
+			_IdDataObjectDict = dataItems.ToDictionary(x => x.Id, x => x);
 		}
 
 		private DatabaseOperationResult ExecuteData(List<I_1099_C> dataItems, string sql)
@@ -130,7 +128,7 @@ namespace FireFormData.Forms2026
 
 
 			var rows = GetDataIntoTableValue(dataItems);
-			var rowsParameter = new SqlParameter("@rows", System.Data.SqlDbType.Structured) { Value = rows, TypeName = "Forms2026.1099-C_tbl" };
+			var rowsParameter = new SqlParameter("@rows", SqlDbType.Structured) { Value = rows, TypeName = "Forms2026.1099-C_tbl" };
 			cmd.Parameters.Add(rowsParameter);
 
 
@@ -286,7 +284,7 @@ namespace FireFormData.Forms2026
 
 
 			var rows = GetDataIntoTableValue(dataItems);
-			var rowsParameter = new SqlParameter("@rows", System.Data.SqlDbType.Structured) { Value = rows, TypeName = "Forms2026.1099-C_tbl" };
+			var rowsParameter = new SqlParameter("@rows", SqlDbType.Structured) { Value = rows, TypeName = "Forms2026.1099-C_tbl" };
 			cmd.Parameters.Add(rowsParameter);
 
 
@@ -446,204 +444,203 @@ namespace FireFormData.Forms2026
 				selectedSQLColumns.Add(column);
 			}
 			string sql = "INSERT INTO [Forms2026].[1099-C] (";
-			string columns1 = ") SELECT ";
+			string selectColumns = ") SELECT ";
 
 			sql += "[Id], ";
-			columns1 += "[Id], ";
+			selectColumns += "[Id], ";
 			if(selectedSQLColumns.Contains("VOID_"))
 			{
 				sql += "[VOID_], ";
-				columns1 += "[VOID_], ";
+				selectColumns += "[VOID_], ";
 			}
 			if (selectedSQLColumns.Contains("CORRECTED_"))
 			{
 				sql += "[CORRECTED_], ";
-				columns1 += "[CORRECTED_], ";
+				selectColumns += "[CORRECTED_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_Name1_"))
 			{
 				sql += "[CREDITORS_Name1_], ";
-				columns1 += "[CREDITORS_Name1_], ";
+				selectColumns += "[CREDITORS_Name1_], ";
 			}
 			if (selectedSQLColumns.Contains("Date_identifiable_"))
 			{
 				sql += "[Date_identifiable_], ";
-				columns1 += "[Date_identifiable_], ";
+				selectColumns += "[Date_identifiable_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_address1_"))
 			{
 				sql += "[CREDITORS_address1_], ";
-				columns1 += "[CREDITORS_address1_], ";
+				selectColumns += "[CREDITORS_address1_], ";
 			}
 			if (selectedSQLColumns.Contains("Amount_debt_discharged_"))
 			{
 				sql += "[Amount_debt_discharged_], ";
-				columns1 += "[Amount_debt_discharged_], ";
+				selectColumns += "[Amount_debt_discharged_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_address2_"))
 			{
 				sql += "[CREDITORS_address2_], ";
-				columns1 += "[CREDITORS_address2_], ";
+				selectColumns += "[CREDITORS_address2_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_city_"))
 			{
 				sql += "[CREDITORS_city_], ";
-				columns1 += "[CREDITORS_city_], ";
+				selectColumns += "[CREDITORS_city_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_telephone_number_"))
 			{
 				sql += "[CREDITORS_telephone_number_], ";
-				columns1 += "[CREDITORS_telephone_number_], ";
+				selectColumns += "[CREDITORS_telephone_number_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_federal_ID_no_"))
 			{
 				sql += "[CREDITORS_federal_ID_no_], ";
-				columns1 += "[CREDITORS_federal_ID_no_], ";
+				selectColumns += "[CREDITORS_federal_ID_no_], ";
 				sql += "[CREDITORS_federal_ID_no__enc], ";
-				columns1 += "[CREDITORS_federal_ID_no__enc], ";
+				selectColumns += "[CREDITORS_federal_ID_no__enc], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_TIN_"))
 			{
 				sql += "[DEBTORS_TIN_], ";
-				columns1 += "[DEBTORS_TIN_], ";
+				selectColumns += "[DEBTORS_TIN_], ";
 				sql += "[DEBTORS_TIN__enc], ";
-				columns1 += "[DEBTORS_TIN__enc], ";
+				selectColumns += "[DEBTORS_TIN__enc], ";
 			}
 			if (selectedSQLColumns.Contains("Debt_description1_"))
 			{
 				sql += "[Debt_description1_], ";
-				columns1 += "[Debt_description1_], ";
+				selectColumns += "[Debt_description1_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_Name1_"))
 			{
 				sql += "[DEBTORS_Name1_], ";
-				columns1 += "[DEBTORS_Name1_], ";
+				selectColumns += "[DEBTORS_Name1_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_Name2_"))
 			{
 				sql += "[DEBTORS_Name2_], ";
-				columns1 += "[DEBTORS_Name2_], ";
+				selectColumns += "[DEBTORS_Name2_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_city_"))
 			{
 				sql += "[DEBTORS_city_], ";
-				columns1 += "[DEBTORS_city_], ";
+				selectColumns += "[DEBTORS_city_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_state_"))
 			{
 				sql += "[DEBTORS_state_], ";
-				columns1 += "[DEBTORS_state_], ";
+				selectColumns += "[DEBTORS_state_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_country_"))
 			{
 				sql += "[DEBTORS_country_], ";
-				columns1 += "[DEBTORS_country_], ";
+				selectColumns += "[DEBTORS_country_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_ZIP_"))
 			{
 				sql += "[DEBTORS_ZIP_], ";
-				columns1 += "[DEBTORS_ZIP_], ";
+				selectColumns += "[DEBTORS_ZIP_], ";
 			}
 			if (selectedSQLColumns.Contains("Account_number_"))
 			{
 				sql += "[Account_number_], ";
-				columns1 += "[Account_number_], ";
+				selectColumns += "[Account_number_], ";
 			}
 			if (selectedSQLColumns.Contains("Debtor_liable_"))
 			{
 				sql += "[Debtor_liable_], ";
-				columns1 += "[Debtor_liable_], ";
+				selectColumns += "[Debtor_liable_], ";
 			}
 			if (selectedSQLColumns.Contains("Identifiable_event_code_"))
 			{
 				sql += "[Identifiable_event_code_], ";
-				columns1 += "[Identifiable_event_code_], ";
+				selectColumns += "[Identifiable_event_code_], ";
 			}
 			if (selectedSQLColumns.Contains("Fair_market_value_"))
 			{
 				sql += "[Fair_market_value_], ";
-				columns1 += "[Fair_market_value_], ";
+				selectColumns += "[Fair_market_value_], ";
 			}
 			if (selectedSQLColumns.Contains("Interest_included_"))
 			{
 				sql += "[Interest_included_], ";
-				columns1 += "[Interest_included_], ";
+				selectColumns += "[Interest_included_], ";
 			}
 			if (selectedSQLColumns.Contains("Recipient_phone_"))
 			{
 				sql += "[Recipient_phone_], ";
-				columns1 += "[Recipient_phone_], ";
+				selectColumns += "[Recipient_phone_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_Address2_"))
 			{
 				sql += "[DEBTORS_Address2_], ";
-				columns1 += "[DEBTORS_Address2_], ";
+				selectColumns += "[DEBTORS_Address2_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_Address1_"))
 			{
 				sql += "[DEBTORS_Address1_], ";
-				columns1 += "[DEBTORS_Address1_], ";
+				selectColumns += "[DEBTORS_Address1_], ";
 			}
 			if (selectedSQLColumns.Contains("Recipient_email_"))
 			{
 				sql += "[Recipient_email_], ";
-				columns1 += "[Recipient_email_], ";
+				selectColumns += "[Recipient_email_], ";
 			}
 			if (selectedSQLColumns.Contains("Creditors_email_"))
 			{
 				sql += "[Creditors_email_], ";
-				columns1 += "[Creditors_email_], ";
+				selectColumns += "[Creditors_email_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_state_"))
 			{
 				sql += "[CREDITORS_state_], ";
-				columns1 += "[CREDITORS_state_], ";
+				selectColumns += "[CREDITORS_state_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_country_"))
 			{
 				sql += "[CREDITORS_country_], ";
-				columns1 += "[CREDITORS_country_], ";
+				selectColumns += "[CREDITORS_country_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_ZIP_code_"))
 			{
 				sql += "[CREDITORS_ZIP_code_], ";
-				columns1 += "[CREDITORS_ZIP_code_], ";
+				selectColumns += "[CREDITORS_ZIP_code_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_firstname_"))
 			{
 				sql += "[CREDITORS_firstname_], ";
-				columns1 += "[CREDITORS_firstname_], ";
+				selectColumns += "[CREDITORS_firstname_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_businessname_"))
 			{
 				sql += "[DEBTORS_businessname_], ";
-				columns1 += "[DEBTORS_businessname_], ";
+				selectColumns += "[DEBTORS_businessname_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_middle_"))
 			{
 				sql += "[DEBTORS_middle_], ";
-				columns1 += "[DEBTORS_middle_], ";
+				selectColumns += "[DEBTORS_middle_], ";
 			}
 			if (selectedSQLColumns.Contains("DEBTORS_suffix_"))
 			{
 				sql += "[DEBTORS_suffix_], ";
-				columns1 += "[DEBTORS_suffix_], ";
+				selectColumns += "[DEBTORS_suffix_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_lastname_"))
 			{
 				sql += "[CREDITORS_lastname_], ";
-				columns1 += "[CREDITORS_lastname_], ";
+				selectColumns += "[CREDITORS_lastname_], ";
 			}
 			if (selectedSQLColumns.Contains("CREDITORS_contact_name_"))
 			{
 				sql += "[CREDITORS_contact_name_], ";
-				columns1 += "[CREDITORS_contact_name_], ";
+				selectColumns += "[CREDITORS_contact_name_], ";
 			}
 
 			sql = sql.Substring(0, sql.Length - 2);
-			columns1 = columns1.Substring(0, columns1.Length - 2);
-			string sql1 = sql + columns1 + " FROM @rows";
-			return sql1;
+			selectColumns = selectColumns.Substring(0, selectColumns.Length - 2);
+			return sql + selectColumns + " FROM @rows";
 		}
 
 		private string GetUpdateSql()
@@ -655,8 +652,8 @@ namespace FireFormData.Forms2026
 				sqlSelectedSQLColumns.Add(column);
 			}
 			string sql = "UPDATE a SET ";
-			string join = "" + " FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
-			string queryEnd = "" + "ON a.[Id] = b.Id";
+			string join = " FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
+			string queryEnd = "ON a.[Id] = b.Id";
 			if(sqlSelectedSQLColumns.Contains("VOID_"))
 				sql += "a.[VOID_] = b.[VOID_], ";
 			if (sqlSelectedSQLColumns.Contains("CORRECTED_"))
@@ -738,8 +735,7 @@ namespace FireFormData.Forms2026
 			if (sqlSelectedSQLColumns.Contains("CREDITORS_contact_name_"))
 				sql += "a.[CREDITORS_contact_name_] = b.[CREDITORS_contact_name_], ";
 			sql = sql.Substring(0, sql.Length - 2);
-			string sql1 = sql + join + queryEnd;
-			return sql1;
+			return sql + join + queryEnd;
 		}
 
 		private string GetSelectSql()
@@ -751,8 +747,8 @@ namespace FireFormData.Forms2026
 				sqlSelectedSQLColumns.Add(column);
 			}
 			string sql = "SELECT a.[Id], ";
-			string join = "" + " FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
-			string queryEnd = "" + "ON a.[Id] = b.Id";
+			string join = " FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
+			string queryEnd = "ON a.[Id] = b.Id";
 			if(sqlSelectedSQLColumns.Contains("VOID_"))
 				sql += "a.[VOID_], ";
 			if (sqlSelectedSQLColumns.Contains("CORRECTED_"))
@@ -834,17 +830,15 @@ namespace FireFormData.Forms2026
 			if (sqlSelectedSQLColumns.Contains("CREDITORS_contact_name_"))
 				sql += "a.[CREDITORS_contact_name_], ";
 			sql = sql.Substring(0, sql.Length - 2);
-			string sql1 = sql + join + queryEnd;
-			return sql1;
+			return sql + join + queryEnd;
 		}
 
 		private string GetDeleteSql()
 		{
-			string sql = "" + "DELETE a ";
-			string join = "" + "FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
-			string queryEnd = "" + "ON a.[Id] = b.Id";
-			string sql1 = sql + join + queryEnd;
-			return sql1;
+			string sql = "DELETE a ";
+			string join = "FROM [Forms2026].[1099-C] a INNER JOIN @rows b ";
+			string queryEnd = "ON a.[Id] = b.Id";
+			return sql + join + queryEnd;
 		}
 		private delegate void SetSqlParameters(SqlParameterCollection parameters, I_1099_C data);
 
