@@ -11,7 +11,7 @@ using LanviLor;
 
 namespace FireFormData.Forms2026
 {
-    [FormYear((short)2026)]
+    [FormYear(2026)]
     [FormType("1099-C")]
     [DataObject]
     [DataOperationClass(typeof(_1099_C_DatabaseOperations))]
