@@ -44,6 +44,12 @@ namespace Forms1099C.Tests
             using var first = SKBitmap.Decode(sheets[0]);
             Assert.Equal((612 * 2, 792 * 2), (first.Width, first.Height));
             Assert.Equal(pageFiles, Directory.GetFiles(Path.GetTempPath(), "*.pdf").Length);
+
+            string notAFolder = Path.GetTempFileName();
+            Environment.SetEnvironmentVariable("PRINTER_OUTPUT", notAFolder);
+            Assert.ThrowsAny<IOException>(() => new Print_5137_1099C_2026_OUTPUT().Print(PrintTests.FourForms(), new PrintParameters()));
+            Assert.Equal(pageFiles, Directory.GetFiles(Path.GetTempPath(), "*.pdf").Length);
+            File.Delete(notAFolder);
         }
 
         [Fact]

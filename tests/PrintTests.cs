@@ -66,9 +66,14 @@ namespace Forms1099C.Tests
         [Fact]
         public void OnePerPageRepeatsEachFormInEverySlot()
         {
-            var pages = PageTexts(new Print_5138_1099C_2026_OUTPUT(), FourForms().Take(2).ToList(), new PrintParameters { FormKind = PrintParameters.FormKindEnum.ONE_PER_PAGE });
+            var pages = PageTexts(new Print_5138_1099C_2026_OUTPUT(), FourForms().Take(2).ToList(), new PrintParameters
+            {
+                FormKind = PrintParameters.FormKindEnum.ONE_PER_PAGE,
+                DefaultData = new List<FieldData> { new FieldDataString { Name = "CREDITORS_contact_name_#1", Value = "Pat Lee" } }
+            });
             Assert.Equal(2, pages.Count);
             Assert.Equal(3, Count(pages[0], "TownAnn, IL 61602"));
+            Assert.Equal(1, Count(pages[0], "Pat Lee"));
             Assert.Equal(3, Count(pages[1], "TownBob, IL 61602"));
             Assert.DoesNotContain("Bob", pages[0]);
         }

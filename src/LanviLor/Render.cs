@@ -26,25 +26,31 @@ namespace LanviLor
         public void PrintPdf()
         {
             float scale = Dpi / 72f;
-            foreach (string path in _paths)
+            try
             {
-                byte[] pdf = File.ReadAllBytes(path);
-                foreach (SKBitmap page in Conversion.ToImages(pdf, options: new RenderOptions { Dpi = Dpi, BackgroundColor = SKColors.White }))
+                foreach (string path in _paths)
                 {
-                    using (page)
-                    using (var sheet = new SKBitmap(page.Width, page.Height))
+                    byte[] pdf = File.ReadAllBytes(path);
+                    foreach (SKBitmap page in Conversion.ToImages(pdf, options: new RenderOptions { Dpi = Dpi, BackgroundColor = SKColors.White }))
                     {
-                        using (var canvas = new SKCanvas(sheet))
+                        using (page)
+                        using (var sheet = new SKBitmap(page.Width, page.Height))
                         {
-                            canvas.Clear(SKColors.White);
-                            var target = SKRect.Create(_prePrintedOffset.X * scale, _prePrintedOffset.Y * scale,
-                                page.Width + _prePrintedSizeOffset.Width * scale, page.Height + _prePrintedSizeOffset.Height * scale);
-                            canvas.DrawBitmap(page, target);
+                            using (var canvas = new SKCanvas(sheet))
+                            {
+                                canvas.Clear(SKColors.White);
+                                var target = SKRect.Create(_prePrintedOffset.X * scale, _prePrintedOffset.Y * scale,
+                                    page.Width + _prePrintedSizeOffset.Width * scale, page.Height + _prePrintedSizeOffset.Height * scale);
+                                canvas.DrawBitmap(page, target);
+                            }
+                            Printer.Print(sheet);
                         }
-                        Printer.Print(sheet);
                     }
                 }
-                File.Delete(path);
+            }
+            finally
+            {
+                _paths.ForEach(File.Delete);
             }
         }
     }

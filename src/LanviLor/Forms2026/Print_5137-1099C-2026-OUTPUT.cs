@@ -100,7 +100,7 @@ namespace LanviLor.Forms2026
 						}
 						if (defaultData.Count > 0)
 						{
-							perPageData.AddRange(defaultData);
+							perPageData.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
 						}
 					}
 					output.Add(perPageData);

@@ -117,7 +117,7 @@ namespace LanviLor.Forms2026
                             dataPerForm.Add(fieldData);
                         }
 
-                        if (defaultData.Count > 0) dataPerForm.AddRange(defaultData);
+                        if (defaultData.Count > 0) dataPerForm.AddRange(defaultData.Where(q => q.Name.EndsWith(formNo.ToString())));
                         
                     }
                     formsPerRecipient.Add(dataPerForm);
